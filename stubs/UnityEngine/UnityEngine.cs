@@ -250,15 +250,17 @@ namespace UnityEngine
         public static Shader Find(string name) => new Shader { name = name };
     }
 
+    // Nothing is drawn, so SetFloat has nothing to set.
     public class Material
     {
-        private readonly Dictionary<string, float> Floats = new Dictionary<string, float>();
         public Shader shader;
         public Color color;
 
         public Material(Shader shader) => this.shader = shader;
 
-        public void SetFloat(string name, float value) => Floats[name] = value;
+        public void SetFloat(string name, float value)
+        {
+        }
     }
 }
 
