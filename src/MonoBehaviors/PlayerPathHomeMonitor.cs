@@ -269,7 +269,7 @@ namespace DarkMist.MonoBehaviors
                 {
                     var DF = hit.collider.GetComponent<DoorFrameCollider>();
 
-                    if(DF)
+                    if(DF && !Ret.Contains(DF))
                     {
                         Ret.Add(DF);
                     }
